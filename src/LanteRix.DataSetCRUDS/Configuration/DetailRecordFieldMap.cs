@@ -1,0 +1,7 @@
+namespace LanteRix.DataSetCRUDS.Configuration
+{
+    public class DetailRecordFieldMap
+    {
+        public string PrimaryKeyField { get; set; }
+    }
+}
