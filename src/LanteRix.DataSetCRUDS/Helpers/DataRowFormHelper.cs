@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace LanteRix.DataSetCRUDS.Helpers
@@ -12,13 +11,12 @@ namespace LanteRix.DataSetCRUDS.Helpers
 
         public static string GetString(DataRow row, string columnName)
         {
-            if (row == null || string.IsNullOrEmpty(columnName) || !row.Table.Columns.Contains(columnName))
+            if (columnName == null || !row.Table.Columns.Contains(columnName) || row.IsNull(columnName))
             {
                 return null;
             }
 
-            var value = row[columnName];
-            return value == DBNull.Value ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            return row[columnName].ToString();
         }
     }
 }
