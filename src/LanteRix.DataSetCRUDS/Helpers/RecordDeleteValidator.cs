@@ -8,11 +8,8 @@ namespace LanteRix.DataSetCRUDS.Helpers
     public static class RecordDeleteValidator
     {
         private const string CatalogInOrdersSql = @"
-
 SELECT COUNT(1)
-
 FROM dbo.OrderItem
-
 WHERE Article = @Article;";
 
         /// <returns>Сообщение об ошибке или <c>null</c>, если удаление разрешено.</returns>
